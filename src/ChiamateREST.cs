@@ -32,10 +32,10 @@ namespace MitaTo
         /// <summary>
         /// Default result with resCode 400, kept when the HTTP status is not a success.
         /// </summary>
-        private out_DM genericError()
+        private T genericError<T>() where T : out_DM, new()
         {
-            out_DM out_data;
-            out_data                 = new out_DM();
+            T out_data;
+            out_data                 = new T();
             out_data.resCode         = 400;
             out_data.resMess         = "Internal Error!";
 
@@ -64,7 +64,7 @@ namespace MitaTo
         /// </summary>
         public async Task<login_out_DM> LoginAsync (login_in_DM input_data)
         {
-            login_out_DM out_data = genericError() as login_out_DM;
+            login_out_DM out_data = genericError<login_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/login.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -89,7 +89,7 @@ namespace MitaTo
         /// </summary>
         public async Task<login_out_DM> ReloadUserData(login_in_DM input_data)
         {
-            login_out_DM out_data = genericError() as login_out_DM;
+            login_out_DM out_data = genericError<login_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/reload-user-data.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -111,7 +111,7 @@ namespace MitaTo
         /// </summary>
         public async Task<Update_User_out_DM> UpdateProfile(Update_User_In input_data)
         {
-            Update_User_out_DM out_data = genericError() as Update_User_out_DM;
+            Update_User_out_DM out_data = genericError<Update_User_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/update-profile.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -130,7 +130,7 @@ namespace MitaTo
 
         public async Task<Update_Juggle_out_DM> UpdateJuggle(Update_Juggle_In input_data)
         {
-            Update_Juggle_out_DM out_data = genericError() as Update_Juggle_out_DM;
+            Update_Juggle_out_DM out_data = genericError<Update_Juggle_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/update-juggle.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -152,7 +152,7 @@ namespace MitaTo
         /// </summary>
         public async Task<listfriends_out_DM> GetFriends(req_user_DM input_data)
         {
-            listfriends_out_DM out_data = genericError() as listfriends_out_DM;
+            listfriends_out_DM out_data = genericError<listfriends_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/friendslist.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -171,7 +171,7 @@ namespace MitaTo
 
         public async Task<reg_out_DM> SignupAsync(reg_in_DM input_data)
         {
-            reg_out_DM out_data = genericError() as reg_out_DM;
+            reg_out_DM out_data = genericError<reg_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/create.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -189,7 +189,7 @@ namespace MitaTo
 
         public async Task<Cerca_friends_out_DM> SearchFriends(Richieste_friends_in_DM input_data)
         {
-            Cerca_friends_out_DM out_data = genericError() as Cerca_friends_out_DM;
+            Cerca_friends_out_DM out_data = genericError<Cerca_friends_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "friends/read.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -212,7 +212,7 @@ namespace MitaTo
         /// </summary>
         public async Task<out_DM> AccettaRifiutaAmicizia(Richieste_friends_in_DM input_data)
         {
-            out_DM out_data = genericError();
+            out_DM out_data = genericError<out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "friends/accetta-request.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -231,7 +231,7 @@ namespace MitaTo
 
         public async Task<Request_friends_out_DM> NewRequestFriends(Richieste_friends_in_DM input_data)
         {
-            Request_friends_out_DM out_data = genericError() as Request_friends_out_DM;
+            Request_friends_out_DM out_data = genericError<Request_friends_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "friends/new-request.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -253,7 +253,7 @@ namespace MitaTo
         /// </summary>
         public async Task<Battles_out_DM> GetAllMyBattle(req_user_DM input_data)
         {
-            Battles_out_DM out_data = genericError() as Battles_out_DM;
+            Battles_out_DM out_data = genericError<Battles_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "battle/read.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -272,7 +272,7 @@ namespace MitaTo
 
         public async Task<Battles_out_DM> NewBattle(NewBattle_in_DM input_data)
         {
-            Battles_out_DM out_data = genericError() as Battles_out_DM;
+            Battles_out_DM out_data = genericError<Battles_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "battle/create.php");
             var input       = JsonConvert.SerializeObject(input_data);
@@ -291,7 +291,7 @@ namespace MitaTo
 
         public async Task<Battles_out_DM> SendBattleJuggle(UpBattle_in_DM input_data)
         {
-            Battles_out_DM out_data = genericError() as Battles_out_DM;
+            Battles_out_DM out_data = genericError<Battles_out_DM>();
 
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "battle/update-battle-juggle.php");
             var input       = JsonConvert.SerializeObject(input_data);

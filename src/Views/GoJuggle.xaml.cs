@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using System;
 using System.Linq;
-using MitaTo.Models;
 
 namespace MitaTo.Views
 {

@@ -1,4 +1,3 @@
-using MitaTo.DependencyService;
 using Plugin.BLE.Abstractions.Contracts;
 using Xamarin.Forms;
 

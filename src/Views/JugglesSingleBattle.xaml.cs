@@ -1,3 +1,4 @@
+using MitaTo.ViewsPart;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;

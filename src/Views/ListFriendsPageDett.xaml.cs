@@ -3,7 +3,6 @@ using Xamarin.Forms;
 
 
 using Xamarin.Forms.Xaml;
-using Plugin.CurrentActivity;
 
 
 namespace MitaTo.Views {

@@ -1,7 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using MitaTo.Classi;
-using MitaTo.Models;
 using Xamarin.Forms;
 
 namespace MitaTo.Views

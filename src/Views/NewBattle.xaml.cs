@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MitaTo.DataModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace MitaTo.Views

@@ -1,7 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Lungo.Helpers;
-using Lungo.Helpers.SDK_DataModels.SDK_SERVICES_DataModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

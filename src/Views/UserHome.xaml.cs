@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MitaTo.Database.DM;
 using MitaTo.ViewsPart;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using MitaTo.Model;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using static MitaTo.ColorsMitaTo;
 
 namespace MitaTo.ViewsPart
 {
