@@ -198,7 +198,35 @@ namespace PhoneStandIn
             {
                 return element;
             }
-            return ((IElementController)element).LogicalChildren[int.Parse(index)];
+            return Items(element).ElementAt(int.Parse(index));
+        }
+
+        static bool HasTap(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+        /// <summary>
+        /// The children of a layout as the user counts them on the screen: visible ones, looking
+        /// through the unnamed layouts that only arrange others.
+        /// </summary>
+        static IEnumerable<Element> Items(Element layout)
+        {
+            foreach (var child in ((IElementController)layout).LogicalChildren.ToList())
+            {
+                if (child is VisualElement visual && !visual.IsVisible)
+                {
+                    continue;
+                }
+                if (child is Layout && child.StyleId == null && !HasTap(child))
+                {
+                    foreach (var inner in Items(child))
+                    {
+                        yield return inner;
+                    }
+                }
+                else if (child is Label || child is Button || child is InputView || child is Image || child is WebView || child is Picker || child is ListView || child is Layout)
+                {
+                    yield return child;
+                }
+            }
         }
 
         static void Tap(Element element)
@@ -261,12 +289,12 @@ namespace PhoneStandIn
             text.Append("page " + page.GetType().Name + " \"" + page.Title + "\"\n");
             if (page is ContentPage content && content.Content != null)
             {
-                Describe(content.Content, 1, text);
+                Describe(content.Content, 1, text, new Dictionary<Element, string>());
             }
             return text.ToString();
         }
 
-        static void Describe(Element element, int depth, StringBuilder text)
+        static void Describe(Element element, int depth, StringBuilder text, Dictionary<Element, string> handles)
         {
             if (element is VisualElement visual && !visual.IsVisible)
             {
@@ -274,6 +302,24 @@ namespace PhoneStandIn
             }
             string indent = new string(' ', depth * 2);
             string name = element.StyleId != null ? "[" + element.StyleId + "] " : "";
+            // An unnamed thing to tap is shown as its named layout and its place in it.
+            if (name.Length == 0 && handles.TryGetValue(element, out string handle))
+            {
+                name = "[" + handle + "] ";
+            }
+            if (element is Layout && element.StyleId != null)
+            {
+                handles = new Dictionary<Element, string>(handles);
+                int place = 0;
+                foreach (var item in Items(element))
+                {
+                    if (item.StyleId == null && (item is Button || HasTap(item)))
+                    {
+                        handles[item] = element.StyleId + " " + place;
+                    }
+                    place++;
+                }
+            }
             string line = null;
             switch (element)
             {
@@ -309,11 +355,11 @@ namespace PhoneStandIn
                         }
                         cell.Parent = list;
                         cell.BindingContext = item;
-                        Describe(cell.View, depth + 2, text);
+                        Describe(cell.View, depth + 2, text, new Dictionary<Element, string>());
                     }
                     return;
                 case Layout _:
-                    if (name.Length > 0)
+                    if (name.Length > 0 || HasTap(element))
                     {
                         line = element.GetType().Name;
                     }
@@ -321,7 +367,7 @@ namespace PhoneStandIn
             }
             if (line != null)
             {
-                text.Append(indent + name + line + "\n");
+                text.Append(indent + name + line.Replace("\n", " / ") + "\n");
                 if (element is Layout && name.Length > 0)
                 {
                     depth++;
@@ -329,7 +375,7 @@ namespace PhoneStandIn
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
-                Describe(child, depth, text);
+                Describe(child, depth, text, handles);
             }
         }
 

@@ -66,7 +66,7 @@ namespace PhoneStandIn
             }
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new ImageCache();
 
         public void OpenUriAction(Uri uri) => Phone.Print("> open " + uri);
 
@@ -99,6 +99,30 @@ namespace PhoneStandIn
         protected override void DisableTimer()
         {
         }
+    }
+
+    /// <summary>
+    /// The app's private storage, where Xamarin.Forms caches downloaded images: a temp folder.
+    /// </summary>
+    class ImageCache : IIsolatedStorageFile
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "phone-image-cache");
+
+        string Full(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            => Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     class SystemResources : ISystemResourcesProvider
