@@ -62,6 +62,7 @@ namespace MitaTo
 		public Local_device local_Device { get; set; }
 
 		public int _BatteryStatus = 0;
+		private bool EventiBLESottoscritti = false;
 
 		public static ResourceDictionary Resou { get; set; }
 		public ObservableCollection<friends_DM> AllFriends;
@@ -359,6 +360,11 @@ namespace MitaTo
 		//****************************************************
 		public void CercaDevice()
 		{
+			// The adapter is the same on every call (each CaricaDati, a permission grant), so its
+			// events are subscribed only once; otherwise each device would be listed once a call.
+			if (!EventiBLESottoscritti)
+			{
+			EventiBLESottoscritti = true;
 			adapter.DeviceConnectionLost += DeviceConnectionLostFun;
 			adapter.DeviceDiscovered += (s, e) =>
 			{
@@ -376,6 +382,7 @@ namespace MitaTo
 					}
 				}
 			};
+			}
 
 			StartBLEScanning();
 		}

@@ -83,8 +83,27 @@ namespace PhoneStandIn
             return page;
         }
 
+        /// <summary>
+        /// On a phone each page on the screen's stacks has its renderer; until then Xamarin.Forms
+        /// holds a page's alerts back.
+        /// </summary>
+        static void Render(Page page)
+        {
+            page.IsPlatformEnabled = true;
+            IEnumerable<Page> pages = page is NavigationPage nav ? nav.Navigation.NavigationStack : (page as MultiPage<Page>)?.Children;
+            foreach (var child in pages ?? (IEnumerable<Page>)new Page[0])
+            {
+                Render(child);
+            }
+        }
+
         static void Refresh()
         {
+            Render(Application.Current.MainPage);
+            foreach (var modal in Application.Current.NavigationProxy.ModalStack)
+            {
+                Render(modal);
+            }
             var top = Top();
             if (top == shown)
             {

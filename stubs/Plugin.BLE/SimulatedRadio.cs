@@ -232,7 +232,7 @@ namespace Plugin.BLE
         {
             await Task.Delay(20);
             int run = ++updates;
-            _ = Task.Run(() => Send(run));
+            _ = Task.Run(() => Send(run)).ContinueWith(t => Console.Error.WriteLine("! error in a sensor packet's handler: " + t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public Task StopUpdatesAsync()
