@@ -35,6 +35,17 @@ namespace Tests
             start.Environment["SERVER_DATA"] = AppData + "-server";
             server = Process.Start(start);
             server.StandardOutput.ReadLine();
+            for (var end = DateTime.Now.AddSeconds(30); ; Thread.Sleep(50))
+            {
+                try
+                {
+                    new TcpClient("localhost", port).Dispose();
+                    break;
+                }
+                catch (SocketException) when (DateTime.Now < end)
+                {
+                }
+            }
             AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
         }
 
