@@ -259,10 +259,9 @@ namespace MitaTo.Views
             newsUtente.is_pending = true;
             newsUtente.user_nicename = FriendSel.user_nicename;
 
-            // Each call builds a new object, so Contains matches an existing entry only if
-            // Battle_users_DM defines its own equality; otherwise the same friend can be added
-            // twice.
-            if (!(UpAmici.Contains(newsUtente))) UpAmici.Add(newsUtente);
+            // Each call builds a new object, so an existing entry is matched by the friend's id_user;
+            // the same friend is added only once.
+            if (!UpAmici.Exists(u => u.id_user == newsUtente.id_user)) UpAmici.Add(newsUtente);
 
             // A single match takes exactly one opponent, so the Add button is hidden once one is
             // picked; a group match keeps it available.
