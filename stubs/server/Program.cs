@@ -258,6 +258,13 @@ Post("battle/update-battle-juggle.php", (r, s) =>
     return BattlesReply(me, s);
 });
 
+// The uploaded photos, at the address the app builds for a user's image_path.
+app.MapGet("/images/user_circle/{name}", (string name) =>
+{
+    string file = Path.Combine(dataDir, Path.GetFileName(name));
+    return File.Exists(file) ? Results.File(file, "image/jpeg") : Results.NotFound();
+});
+
 Console.WriteLine($"server stand-in listening on http://{server}, data in {dataDir}");
 app.Run();
 
