@@ -29,6 +29,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ARefusedReloadKeepsTheSavedUserAndTheCachedBattles()
+        {
+            var anna = NewUser("anna");
+            var bob = NewUser("bob");
+            var cached = new ChiamateREST().NewBattle(new NewBattle_in_DM { ID = anna.ID, user_activation_key = anna.user_activation_key, id_stadium = 1, opponent_list = new System.Collections.Generic.List<Battle_users_DM> { new Battle_users_DM { id_user = bob.ID } } }).Result;
+            Directory.CreateDirectory(AppData);
+            File.WriteAllText(Path.Combine(AppData, "LocalBattlesData.json"), JsonConvert.SerializeObject(cached));
+            anna.user_activation_key = "an old key";
+            anna.juggle_record = 21;
+
+            var app = StartAs(anna);
+            Run("tab 3");
+            Until("[record_session_txt] Label: 21");
+            Assert.Equal("an old key", App.LocalUserToken);
+            Assert.Single(app.AllBattles);
+            Assert.Contains("\"resCode\":200", Saved(app.LocalBattlesData));
+        }
+
+        [Fact]
         public void Job3_LoginChecksItsFieldsShowsTheServersRefusalAndSignsIn()
         {
             var anna = NewUser("anna");

@@ -46,7 +46,15 @@ namespace Tests
                 {
                 }
             }
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                server.Kill();
+                server.WaitForExit();
+                foreach (var folder in new[] { AppData, AppData + "-server" })
+                {
+                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
+                }
+            };
         }
 
         public static App Start() => Host.Program.Start();

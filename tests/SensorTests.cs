@@ -93,5 +93,19 @@ namespace Tests
             Until("[device_name] Label: NOT CONNECTED");
             Assert.False(App.IsConnected);
         }
+    
+        [Fact]
+        public void ASessionWithNoJuggleNeverStopsItself()
+        {
+            Environment.SetEnvironmentVariable("SENSOR_JUGGLES", "0");
+            PracticeWithSensor();
+            Run("tap tasto_start");
+            Until("[tasto_start] Label: STOP");
+            System.Threading.Thread.Sleep(1500);
+            string shown = Run("show");
+            Assert.Contains("[tasto_start] Label: STOP", shown);
+            Assert.Contains("[juggle_count] Label: 00", shown);
+            Assert.Equal(0, App.local_userObj.juggle_last_session);
+        }
     }
 }
