@@ -108,10 +108,7 @@ namespace Tests
             }
             StartAs(anna);
             Run("tab 3", "tap device_grid");
-            Until("[OtherDeviceList 0] DeviceListRow");
-            Run("tap OtherDeviceList 0");
-            Until("Label: Connected");
-            Run("tap x_back_btn");
+            ConnectSensor();
             string shown = Until("[device_name] Label: FOOTSENSOR");
             Assert.Contains("[battery_img] Image: battery_80", shown);
             Assert.Contains("[my_team] Label: BLUE SHARKS", shown);

@@ -133,10 +133,7 @@ namespace Tests
             Run("select list_view 0");
             Assert.Contains("[invia_btn] Button: GO JUGGLE", Until("page BattleDett"));
             Run("tap invia_btn");
-            Until("[OtherDeviceList 0] DeviceListRow");
-            Run("tap OtherDeviceList 0");
-            Until("[status_label] Label: Connected");
-            Run("tap x_back_btn");
+            ConnectSensor();
             Until("page GoJuggle \"GO JUGGLE\"");
             Run("tap tasto_start");
             string shown = Until(s => s.Contains("page BattleDett") && s.Contains("Label: 4"), "the detail with the session's count");

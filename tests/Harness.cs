@@ -117,6 +117,15 @@ namespace Tests
             }
         }
 
+        /// <summary>In the device list on the screen, connects the sensor and closes the list.</summary>
+        public static void ConnectSensor()
+        {
+            Until("[OtherDeviceList 0] DeviceListRow");
+            Run("tap OtherDeviceList 0");
+            Until("[status_label] Label: Connected");
+            Run("tap x_back_btn");
+        }
+
         /// <summary>Starts the app with the user already saved, as after an earlier login.</summary>
         public static App StartAs(login_out_DM user)
         {

@@ -13,10 +13,7 @@ namespace Tests
         {
             StartAs(NewUser("anna"));
             Run("select list_view 0");
-            Until("[OtherDeviceList 0] DeviceListRow");
-            Run("tap OtherDeviceList 0");
-            Until("[status_label] Label: Connected");
-            Run("tap x_back_btn");
+            ConnectSensor();
             Until("page GoJuggle \"GO PRACTICE\"");
         }
 
