@@ -30,6 +30,7 @@ var app = builder.Build();
 app.Urls.Add("http://" + server);
 
 object Fail(int code, string message) => new { resCode = code, resMess = message };
+object Expired() => Fail(401, "Session expired, please log in again");
 
 void Post(string path, Func<Req, State, object> handler) =>
     app.MapPost("/api/" + path, (Req r) => store.Run(state => handler(r, state)));
@@ -122,7 +123,7 @@ Post("users/login.php", (r, s) =>
 Post("users/reload-user-data.php", (r, s) =>
 {
     var user = Session(r, s);
-    return user == null ? Fail(401, "Session expired, please log in again") : UserReply(user);
+    return user == null ? Expired() : UserReply(user);
 });
 
 Post("users/update-profile.php", (r, s) =>
@@ -173,7 +174,7 @@ Post("users/friendslist.php", (r, s) =>
 Post("friends/read.php", (r, s) =>
 {
     if (Session(r, s) == null)
-        return Fail(401, "Session expired, please log in again");
+        return Expired();
     string text = r.user_email?.Trim() ?? "";
     var records = text.Length == 0 ? new List<object>() : s.Users
         .Where(u => u.user_email.Contains(text, StringComparison.OrdinalIgnoreCase))
@@ -185,7 +186,7 @@ Post("friends/new-request.php", (r, s) =>
 {
     var me = Session(r, s);
     if (me == null)
-        return Fail(401, "Session expired, please log in again");
+        return Expired();
     var other = s.Users.FirstOrDefault(u => string.Equals(u.user_email, r.user_email?.Trim(), StringComparison.OrdinalIgnoreCase));
     if (other == null)
         return Fail(404, "User not found");
@@ -201,7 +202,7 @@ Post("friends/accetta-request.php", (r, s) =>
 {
     var me = Session(r, s);
     if (me == null)
-        return Fail(401, "Session expired, please log in again");
+        return Expired();
     var request = s.Friends.FirstOrDefault(f => f.is_pending && f.id_user_from == r.id_user_from && f.id_user_to == me.ID);
     if (request == null)
         return Fail(404, "No request is waiting from this user");
@@ -215,14 +216,14 @@ Post("friends/accetta-request.php", (r, s) =>
 Post("battle/read.php", (r, s) =>
 {
     var me = Session(r, s);
-    return me == null ? Fail(401, "Session expired, please log in again") : BattlesReply(me, s);
+    return me == null ? Expired() : BattlesReply(me, s);
 });
 
 Post("battle/create.php", (r, s) =>
 {
     var me = Session(r, s);
     if (me == null)
-        return Fail(401, "Session expired, please log in again");
+        return Expired();
     if (!seed.appStadiums.Any(st => st.ID == r.id_stadium))
         return Fail(400, "Unknown stadium");
     var opponents = (r.opponent_list ?? new List<Player>()).Select(p => p.id_user).Where(id => id != me.ID).Distinct().ToList();
@@ -241,7 +242,7 @@ Post("battle/update-battle-juggle.php", (r, s) =>
 {
     var me = Session(r, s);
     if (me == null)
-        return Fail(401, "Session expired, please log in again");
+        return Expired();
     var battle = s.Battles.FirstOrDefault(b => b.ID == r.battle_ID);
     var player = battle?.utenti.FirstOrDefault(p => p.id_user == me.ID);
     if (player == null)
