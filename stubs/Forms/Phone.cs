@@ -363,18 +363,19 @@ namespace PhoneStandIn
                 case ListView list:
                     text.Append(indent + name + "ListView" + (list.IsRefreshing ? " (refreshing)" : "") + "\n");
                     int row = 0;
-                    foreach (var item in list.ItemsSource ?? new object[0])
+                    // The rows the list itself holds, as a renderer reads them: a source that
+                    // raises no change events is not read again.
+                    foreach (Cell cell in list.TemplatedItems)
                     {
                         text.Append(indent + "  row " + row++ + ":\n");
-                        var cell = list.ItemTemplate?.CreateContent() as ViewCell;
-                        if (cell == null)
+                        if (cell is ViewCell viewCell)
                         {
-                            text.Append(indent + "    " + item + "\n");
-                            continue;
+                            Describe(viewCell.View, depth + 2, text, new Dictionary<Element, string>());
                         }
-                        cell.Parent = list;
-                        cell.BindingContext = item;
-                        Describe(cell.View, depth + 2, text, new Dictionary<Element, string>());
+                        else
+                        {
+                            text.Append(indent + "    " + cell.BindingContext + "\n");
+                        }
                     }
                     return;
                 case Layout _:
