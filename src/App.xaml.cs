@@ -452,7 +452,7 @@ namespace MitaTo
 						// The handler is attached before notifications are started, so no packet
 						// arrives without a listener.
 						my_char_notify.ValueUpdated += ValueUpdatedFun;
-						MyAvviaUpdate();
+						await MyAvviaUpdateAsync();
 						my_char_write = await BLEservice.GetCharacteristicAsync(Guid.Parse("0000ff01-0000-1000-8000-00805f9b34fb"));
 						IsConnected = true;
 					}
@@ -467,9 +467,17 @@ namespace MitaTo
 					UserWin.UpdateValoriUtente();
 					IsConnectingToDevice = false;
 				}
-				catch (DeviceConnectionException)
+				catch (Exception)
 				{
+					// Whatever the failure, no device is left marked as connected: the previous one
+					// was disconnected above, and a cleared ConnectedDevice lets the next attempt on
+					// the same device run instead of returning early.
+					if (my_char_notify != null) { my_char_notify.ValueUpdated -= ValueUpdatedFun; }
+					IsConnected = false;
+					ConnectedDevice = null;
+					local_Device = null;
 					IsConnectingToDevice = false;
+					UserWin.UpdateValoriUtente();
 				}
 			}
 			else

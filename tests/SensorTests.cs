@@ -17,6 +17,9 @@ namespace Tests
             Until("page GoJuggle \"GO PRACTICE\"");
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static WeakReference TopModal() => new WeakReference(Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Last());
+
         [Fact]
         public void Job7_DeviceListShowsOnlyFootDevicesConnectsRescansAndCloses()
         {
@@ -35,8 +38,14 @@ namespace Tests
             shown = Run("show");
             Assert.Equal(1, shown.Split('\n').Count(l => l.Contains("Label: FootSensor")));
             Assert.Contains("[MyDeviceList 0] DeviceListRow", shown);
+            var closedList = TopModal();
             Run("tap x_back_btn");
             Assert.Contains("[device_name] Label: FOOTSENSOR", Until("modals: 0"));
+            // A closed list is no longer held by the app's device collections.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(closedList.IsAlive);
         }
 
         [Fact]

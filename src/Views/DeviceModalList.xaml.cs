@@ -34,19 +34,27 @@ namespace MitaTo.Views
                 })
             };
             reload_btn.GestureRecognizers.Add(tgr2);
-            // Both collections share one handler, and any change to either one rebuilds the whole
-            // page. The page subscribes to App-level collections, and the shown code never
-            // unsubscribes.
-            App.All_DevicesList.CollectionChanged += MyDevicesList_CollectionChanged;
-            App.My_DevicesList.CollectionChanged += MyDevicesList_CollectionChanged;
 
             // Not awaited (async void), so the constructor returns before the permission check
             // ends and the lists start empty.
             Avvia();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Both collections share one handler, and any change to either one rebuilds the whole
+            // page. The page listens to the App-level collections only while it is shown, so a
+            // closed page is not kept alive by them; coming back, it catches up on what changed.
+            App.All_DevicesList.CollectionChanged += MyDevicesList_CollectionChanged;
+            App.My_DevicesList.CollectionChanged += MyDevicesList_CollectionChanged;
+            if (canReadLocation) { AggiornaListaDevice(); }
+        }
+
         protected override void OnDisappearing()
         {
+            App.All_DevicesList.CollectionChanged -= MyDevicesList_CollectionChanged;
+            App.My_DevicesList.CollectionChanged -= MyDevicesList_CollectionChanged;
             base.OnDisappearing();
         }
 

@@ -167,11 +167,12 @@ namespace MitaTo.Views
                 }
                 else
                 {
-                    // Updates stop before listening is turned off and the page is popped, so no
-                    // session data is sent on a manual stop.
-                    await App._root.MyFermaUpdateAsync();
-
+                    // Listening is turned off before updates stop and the page is popped, so no
+                    // packet arriving meanwhile starts the auto-stop and no session data is sent
+                    // on a manual stop.
                     IsJuggleListening = false;
+
+                    await App._root.MyFermaUpdateAsync();
                     App._root.GoJuggleWin = null;
 
                     functionIsStart = true;
@@ -210,9 +211,11 @@ namespace MitaTo.Views
         {
             ShowWaiting();
 
-            await App._root.MyFermaUpdateAsync();
-
+            // Listening ends before the await, so packets that still arrive while updates stop
+            // cannot start this a second time.
             IsJuggleListening = false;
+
+            await App._root.MyFermaUpdateAsync();
 
             if (Is_Battle)
             {
