@@ -53,6 +53,8 @@ namespace Tests
             var anna = NewUser("anna");
             Start();
             Assert.Contains("[messageLabel] Label: Invalid email address", Run("type usernameEntry anna.example.com", "type passwordEntry secret1", "tap invia_btn", "show"));
+            Run("type usernameEntry anna@example.football", "tap invia_btn");
+            Until("[messageLabel] Label: Wrong email or password");
             Run("type usernameEntry anna@example.com", "type passwordEntry wrong1", "tap invia_btn");
             Until("[messageLabel] Label: Wrong email or password");
             Run("type passwordEntry secret1", "tap invia_btn");
@@ -72,7 +74,7 @@ namespace Tests
             Assert.Contains("Invalid email address / The password is too short", Run("show"));
             Run("type usernameEntry anna@example.com", "type passwordEntry abcde", "tap registrati_btn");
             Until("[messageLabel] Label: This email is already registered");
-            Run("type usernameEntry carla@example.com", "tap registrati_btn");
+            Run("type usernameEntry carla@juggle.football", "tap registrati_btn");
             Until("modals: 0");
             Assert.Contains("[my_user_nicename] Label: Carla Verdi", Run("tab 3", "show"));
         }

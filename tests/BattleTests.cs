@@ -70,7 +70,8 @@ namespace Tests
             var anna = NewUser("anna");
             var bob = NewUser("bob");
             Friends(anna, bob);
-            Friends(anna, NewUser("dario"), accept: false);
+            var dario = NewUser("dario");
+            Friends(anna, dario, accept: false);
             var app = StartAs(anna);
             Run("select list_view 1");
             Until("page JugglesSingleBattle");
@@ -81,6 +82,9 @@ namespace Tests
             string shown = Until("page NewBattleAddFriendModal");
             Assert.Contains("bob Test", shown);
             Assert.DoesNotContain("dario", shown);
+            new ChiamateREST().AccettaRifiutaAmicizia(new Richieste_friends_in_DM { ID = dario.ID, user_activation_key = dario.user_activation_key, id_user_from = anna.ID, accetta = true }).Wait();
+            Run("refresh list_view");
+            Until("dario Test");
             Run("select list_view 0");
             shown = Until("[invia_btn] Button: CREATE");
             Assert.DoesNotContain("[AddFriends", shown);
@@ -111,7 +115,7 @@ namespace Tests
                 Run("tap AddFriends 0");
                 Until("page NewBattleAddFriendModal");
                 Run("select list_view " + app.AllFriends.ToList().FindIndex(f => f.ID == friend.ID));
-                Until("page NewBattle");
+                Until("page NewBattle \"NEW BATTLE\"");
             }
             Run("tap invia_btn");
             Until("page JugglesRoyalBattle");

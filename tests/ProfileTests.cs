@@ -27,6 +27,13 @@ namespace Tests
             var saved = JsonConvert.DeserializeObject<login_out_DM>(File.ReadAllText(Path.Combine(AppData, App.LocalUserData)));
             Assert.Equal(3, saved.t_shirt_ID);
             Assert.Equal(1, saved.p_team);
+
+            Run("tap my_maglia");
+            Until("page UserCambiaMagliaProfile");
+            Assert.Contains("[ID_image_0] Image: http://localhost", Run("tap prev_img", "tap prev_img", "show"));
+            Run("tap SaveButton");
+            Assert.Contains("magliette/maglietta_01.png", Until("modals: 0"));
+            Assert.Equal(1, App.local_userObj.t_shirt_ID);
         }
 
         [Fact]

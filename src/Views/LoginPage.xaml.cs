@@ -40,7 +40,7 @@ namespace MitaTo.Views
 				invia_btn.Opacity = 1;
 				return;
 			}
-			if (Regex.Match(usernameEntry.Text, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,4})+)$").Success == false)
+			if (Regex.Match(usernameEntry.Text, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$").Success == false)
 			{
 				messageLabel.Text = "Invalid email address";
 				invia_btn.IsEnabled = true;

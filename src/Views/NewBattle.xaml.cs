@@ -171,9 +171,9 @@ namespace MitaTo.Views
                 await tempImg.FadeTo(1, 800, Easing.Linear);
             }
 
-            // The arrows come back even when only one stadium exists, because ShowControlli sets
-            // them visible whatever the constructor decided.
-            ShowControlli();
+            // The arrows come back only when there is more than one stadium to scroll through,
+            // as the constructor decided.
+            if (contaStadi > 0) { ShowControlli(); }
         }
 
         private void ScrorriGallery(bool is_avanti)

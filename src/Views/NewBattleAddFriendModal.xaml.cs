@@ -12,6 +12,7 @@ namespace MitaTo.Views
     {
 
         NewBattle Chi_chiama;
+        bool ListaSottoscritta;
 
         public NewBattleAddFriendModal(NewBattle _chi_chiama)
         {
@@ -55,8 +56,10 @@ namespace MitaTo.Views
             list_view.ItemsSource = App._root.AllFriends.Where(o =>
             o.is_pending.Equals(false));
 
-            // Subscribed inside OnAppearing, so every reappearance of the page adds another
-            // handler.
+            // Subscribed on the first appearance only, so a reappearance of the page adds no
+            // second handler.
+            if (ListaSottoscritta) return;
+            ListaSottoscritta = true;
             list_view.ItemSelected += (sender, e) =>
             {
 
@@ -130,6 +133,11 @@ namespace MitaTo.Views
                     {
                         App._root.AllFriends.Add(Friend);
                     }
+
+                    // The filtered list raises no change events, so it is set again to show the
+                    // new friends.
+                    list_view.ItemsSource = App._root.AllFriends.Where(o =>
+                    o.is_pending.Equals(false));
                 }
 
             }

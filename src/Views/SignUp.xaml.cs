@@ -48,7 +48,7 @@ namespace MitaTo.Views
             }
             else
             {
-                if (!Regex.Match(usernameEntry.Text, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,4})+)$").Success)
+                if (!Regex.Match(usernameEntry.Text, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$").Success)
                 {
                     inputErr = inputErr + "Invalid email address\n";
                 }

@@ -126,7 +126,7 @@ namespace MitaTo.Views
             Image imageCorrente = null;
             // The arrows stay hidden during the 800 ms fade so another tap can't start an
             // overlapping fade. They come back after the fade ends, or at once if no image
-            // matches.
+            // matches, unless there is only one jersey or none.
             HideControlli();
             foreach (View v in _Gallery_Container.Children)
             {
@@ -148,7 +148,7 @@ namespace MitaTo.Views
                 imageCorrente.IsVisible = true;
                 await imageCorrente.FadeTo(1, 800, Easing.Linear);
             }
-            ShowControlli();
+            if (contaMaglie > 0) { ShowControlli(); }
 
         }
 
@@ -205,7 +205,7 @@ namespace MitaTo.Views
             }
 
             // Maglia 
-            if (selected_t_shirt_ID > 0) {
+            if (selected_t_shirt_ID >= 0) {
                 // This converts the index back to a jersey ID, so index 2 is sent as t_shirt_ID 3.
                 updateDati.t_shirt_ID = (selected_t_shirt_ID+1);
             }
@@ -217,6 +217,11 @@ namespace MitaTo.Views
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     await Send_segnalazione(updateDati);
+                }
+                else
+                {
+                    messageLabel.Text = "No internet connection";
+                    enableInviaButton();
                 }
             }
             else {

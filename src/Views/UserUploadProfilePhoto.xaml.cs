@@ -200,7 +200,7 @@ namespace MitaTo.Views
             updateDati.ID = App.LocalUserID;
             updateDati.t_shirt_ID = App.local_userObj.t_shirt_ID;
 
-            if (selected_teamID < 0 && !foto_scattata)
+            if (selected_teamID <= 0 && !foto_scattata)
             {
                 await App.CloseModal();
                 return;
@@ -223,10 +223,16 @@ namespace MitaTo.Views
             if (!has_errors)
             {
                 messageLabel.Text = "Loading...";
-                // The request is only sent while a connection is reported.
+                // The request is only sent while a connection is reported; without one, Save
+                // is enabled again for a retry.
                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
                 {
                     await Send_segnalazione(updateDati);
+                }
+                else
+                {
+                    messageLabel.Text = "No internet connection";
+                    enableInviaButton();
                 }
             }
             else

@@ -18,11 +18,13 @@ namespace MitaTo.ViewsPart
             Battle_DM item = (Battle_DM)this.BindingContext;
             if (item != null)
             {
-                // The same row can be bound to another match, so every result state is hidden
-                // first; otherwise an earlier result would stay visible.
+                // The same row can be bound to another match, so every result state and both
+                // player views are hidden first; otherwise an earlier one would stay visible.
                 status_label.IsVisible = false;
                 coppa_win.IsVisible = false;
                 you_lost.IsVisible = false;
+                user_in_royalBattle.IsVisible = false;
+                user_in_singleBattle.IsVisible = false;
 
                 if (item.completata == true)
                 {

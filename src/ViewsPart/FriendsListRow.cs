@@ -64,9 +64,11 @@ namespace MitaTo.ViewsPart
 				if (vm.is_pending) {
 					status_cnt.IsVisible = true;	
 					if (vm.id_user_from != App.LocalUserID) {
-						// When the local user sent the request, the label keeps its XAML text,
-						// "Awaiting Confirmation".
 						status_label.Text = "Waiting for your Response";
+					} else {
+						// When the local user sent the request, the label shows its XAML text again,
+						// as a reused row may hold the other one.
+						status_label.Text = "Awaiting Confirmation";
 					}
 
 				} else {
