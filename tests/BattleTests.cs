@@ -82,7 +82,7 @@ namespace Tests
             string shown = Until("page NewBattleAddFriendModal");
             Assert.Contains("bob Test", shown);
             Assert.DoesNotContain("dario", shown);
-            new ChiamateREST().AccettaRifiutaAmicizia(new Richieste_friends_in_DM { ID = dario.ID, user_activation_key = dario.user_activation_key, id_user_from = anna.ID, accetta = true }).Wait();
+            Accept(anna, dario);
             Run("refresh list_view");
             Until("dario Test");
             Run("select list_view 0");

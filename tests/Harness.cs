@@ -113,8 +113,14 @@ namespace Tests
             Assert.Equal(200, rest.NewRequestFriends(new Richieste_friends_in_DM { ID = from.ID, user_activation_key = from.user_activation_key, user_email = to.user_nicename.Split(' ')[0] + "@example.com" }).Result.resCode);
             if (accept)
             {
-                Assert.Equal(200, rest.AccettaRifiutaAmicizia(new Richieste_friends_in_DM { ID = to.ID, user_activation_key = to.user_activation_key, id_user_from = from.ID, accetta = true }).Result.resCode);
+                Accept(from, to);
             }
+        }
+
+        /// <summary>The friend request sent by from is accepted by to on the server.</summary>
+        public static void Accept(login_out_DM from, login_out_DM to)
+        {
+            Assert.Equal(200, new ChiamateREST().AccettaRifiutaAmicizia(new Richieste_friends_in_DM { ID = to.ID, user_activation_key = to.user_activation_key, id_user_from = from.ID, accetta = true }).Result.resCode);
         }
 
         /// <summary>In the device list on the screen, connects the sensor and closes the list.</summary>
