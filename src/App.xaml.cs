@@ -95,9 +95,7 @@ namespace MitaTo
 		//****************************************************
 		public void AvviaBLE()
 		{
-			CurrentBLE = null;
 			CurrentBLE = CrossBluetoothLE.Current;
-			adapter = null;
 			adapter = CrossBluetoothLE.Current.Adapter;
 			CercaDevice();
 		}
@@ -109,8 +107,7 @@ namespace MitaTo
 			risp_tostring = "";
 			if (fileService.FileExists(LocalFriendsListData))
 			{
-				string tempFileContent = await fileService.LoadTextAsync(LocalFriendsListData);
-				risp_tostring = tempFileContent;
+				risp_tostring = await fileService.LoadTextAsync(LocalFriendsListData);
 				listfriends_out_DM risp_oggetto = JsonConvert.DeserializeObject<listfriends_out_DM>(risp_tostring);
 				// Only a file saved with resCode 200 refills the list. The reset files from
 				// RimuoviDatiLocal carry resCode 0, so after logout they load nothing.
@@ -130,8 +127,7 @@ namespace MitaTo
 			risp_tostring = "";
 			if (fileService.FileExists(LocalBattlesData))
 			{
-				string tempFileContent = await fileService.LoadTextAsync(LocalBattlesData);
-				risp_tostring = tempFileContent;
+				risp_tostring = await fileService.LoadTextAsync(LocalBattlesData);
 				Battles_out_DM risp_oggetto = JsonConvert.DeserializeObject<Battles_out_DM>(risp_tostring);
 				if (!string.IsNullOrEmpty(risp_oggetto.resCode.ToString()))
 				{
@@ -293,7 +289,7 @@ namespace MitaTo
 			var numModals = RefMainTabGroup.CurrentPage.Navigation.ModalStack.Count;
 			for (int currModal = 0; currModal < numModals; currModal++)
 			{
-				await RefMainTabGroup.CurrentPage.Navigation.PopModalAsync(currModal == 0 ? true:false);
+				await RefMainTabGroup.CurrentPage.Navigation.PopModalAsync(currModal == 0);
 			}
 			if (IsLoginWinOpen)
 			{
@@ -332,10 +328,8 @@ namespace MitaTo
 		//**************************************************
 		private async void ControllaLocalUser()
 		{
-			string risp_tostring;
-			string tempFileContent = await fileService.LoadTextAsync(LocalUserData);
-			risp_tostring = tempFileContent;
-			login_out_DM risp_oggetto = (login_out_DM)JsonConvert.DeserializeObject<login_out_DM>(risp_tostring);
+			string risp_tostring = await fileService.LoadTextAsync(LocalUserData);
+			login_out_DM risp_oggetto = JsonConvert.DeserializeObject<login_out_DM>(risp_tostring);
 			// An empty key is how a logged-out user is stored; see LogoutFunction.
 			if (string.IsNullOrEmpty(risp_oggetto.user_activation_key))
 			{
@@ -553,9 +547,9 @@ namespace MitaTo
 				if (bytearray[2] == 0xe1 && bytearray.Length > 3) //battery
 				{
 					// The page is refreshed only when the level changes.
-					if (_BatteryStatus != (int)bytearray[3])
+					if (_BatteryStatus != bytearray[3])
 					{
-						_BatteryStatus = (int)bytearray[3];
+						_BatteryStatus = bytearray[3];
 						UserWin.UpdateBatteryVal();
 					}
 				}
@@ -575,7 +569,7 @@ namespace MitaTo
 			// needs a connected device.
 			if (my_char_write.CanWrite)
 			{
-				var a1 = await my_char_write.WriteAsync(GetBytes(_codice_richiesta));
+				await my_char_write.WriteAsync(GetBytes(_codice_richiesta));
 			}
 		}
 

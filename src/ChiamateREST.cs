@@ -34,8 +34,7 @@ namespace MitaTo
         /// </summary>
         private T genericError<T>() where T : out_DM, new()
         {
-            T out_data;
-            out_data                 = new T();
+            T out_data               = new T();
             out_data.resCode         = 400;
             out_data.resMess         = "Internal Error!";
 
@@ -69,10 +68,9 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/login.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
             // Every endpoint takes POST with a UTF-8 JSON body, including the read-only ones.
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -94,9 +92,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/reload-user-data.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -116,9 +113,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/update-profile.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -135,9 +131,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/update-juggle.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -157,9 +152,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/friendslist.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -176,8 +170,7 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "users/create.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -194,9 +187,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "friends/read.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -217,9 +209,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "friends/accetta-request.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -236,9 +227,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "friends/new-request.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -258,9 +248,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "battle/read.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -277,9 +266,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "battle/create.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();
@@ -296,9 +284,8 @@ namespace MitaTo
             var uri         = new Uri(Constants.RestUrlProtocol + Constants.RestUrl + "battle/update-battle-juggle.php");
             var input       = JsonConvert.SerializeObject(input_data);
             var content     = new StringContent( input, Encoding.UTF8, "application/json");
-            HttpResponseMessage response = null;
 
-            response = await httpClient.PostAsync(uri, content);
+            HttpResponseMessage response = await httpClient.PostAsync(uri, content);
             if (response.IsSuccessStatusCode)
             {
                 var content2 = await response.Content.ReadAsStringAsync();

@@ -60,10 +60,8 @@ namespace MitaTo.Views
 
         async void Avvia()
         {
-            bool canlocation = await CheckPermessi(Plugin.Permissions.Abstractions.Permission.Location);
-            // Assigns the permission result to canReadLocation and then branches on it; it is an
-            // assignment, not a comparison.
-            if (canReadLocation = canlocation)
+            canReadLocation = await CheckPermessi(Plugin.Permissions.Abstractions.Permission.Location);
+            if (canReadLocation)
             {
                 AggiornaListaDevice();
             }
@@ -177,7 +175,6 @@ namespace MitaTo.Views
             {
                 // row and TapRow are fields that only hold the last row built; each row keeps its
                 // own recognizer.
-                row = null;
                 row = new DeviceListRow()
                 {
                     BindingContext = CurrDevice
@@ -200,7 +197,6 @@ namespace MitaTo.Views
                 // appears twice.
                 if (!App.My_DevicesList.Contains(CurrDevice))
                 {
-                    row = null;
                     row = new DeviceListRow()
                     {
                         BindingContext = CurrDevice

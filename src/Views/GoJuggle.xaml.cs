@@ -355,8 +355,7 @@ namespace MitaTo.Views
             // previous contents.
             if (juggle_battle_res.resCode == 200)
             {
-                string jSonString = "";
-                jSonString = JsonConvert.SerializeObject(juggle_battle_res);
+                string jSonString = JsonConvert.SerializeObject(juggle_battle_res);
 
                 if (jSonString != string.Empty)
                 {

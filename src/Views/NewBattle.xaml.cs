@@ -44,7 +44,7 @@ namespace MitaTo.Views
 
                 if (!string.IsNullOrEmpty(App.local_userObj.user_nicename))
                 {
-                    my_user_nicename.Text = @App.local_userObj.user_nicename;
+                    my_user_nicename.Text = App.local_userObj.user_nicename;
                 }
                 else
                 {
@@ -53,7 +53,7 @@ namespace MitaTo.Views
 
                 if (!string.IsNullOrEmpty(App.local_userObj.team))
                 {
-                    my_team.Text = @App.local_userObj.team.ToUpper();
+                    my_team.Text = App.local_userObj.team.ToUpper();
                 }
                 else
                 {

@@ -232,9 +232,7 @@ namespace MitaTo.Views
         public async Task Send_segnalazione(Update_User_In updateDati)
         {
             var api = new ChiamateREST();
-            Update_User_out_DM response = await api.UpdateProfile(updateDati);
-
-            Update_User_out_DM result = response as Update_User_out_DM;
+            Update_User_out_DM result = await api.UpdateProfile(updateDati);
 
             // On any code other than 200, the server message is shown and the button is re-enabled
             // so the user can retry.

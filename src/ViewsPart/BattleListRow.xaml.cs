@@ -45,8 +45,7 @@ namespace MitaTo.ViewsPart
 
                 if (!String.IsNullOrWhiteSpace(item.img_stadio))
                 {
-                    Image stadioSours = stadio;
-                    stadioSours.Source = new UriImageSource
+                    stadio.Source = new UriImageSource
                     {
                         Uri = new Uri(Constants.WebUrlProtocol + Constants.WebUrl + Constants.RemoteImageFolder + "stadium/" + Constants.RemoteImageFolderUserCircle + item.img_stadio + ".png"),
                         CachingEnabled = true, // Android will cache the image instead of downloading each time
