@@ -617,8 +617,8 @@ namespace MitaTo
 		//*****
 		public static async Task OpenModalDeviceModalList()
 		{
-			DeviceModalList derjs = new DeviceModalList();
-			await Application.Current.MainPage.Navigation.PushModalAsync(derjs);
+			DeviceModalList deviceModalList = new DeviceModalList();
+			await Application.Current.MainPage.Navigation.PushModalAsync(deviceModalList);
 		}
 		//********************************************
 		public static async void XcloseOnTap()

@@ -103,12 +103,12 @@ namespace MitaTo.Views
 				}
 
 				// A user without a shirt falls back to the default shirt image on the server.
-				string ww_img = "maglietta_01.png";
+				string maglia_img = "maglietta_01.png";
 				if (!string.IsNullOrEmpty(App.local_userObj.t_shirt_path))
 				{
-					ww_img = App.local_userObj.t_shirt_path;
+					maglia_img = App.local_userObj.t_shirt_path;
 				}
-				my_maglia.Source = ImageSource.FromUri(new Uri(Constants.WebUrlProtocol + Constants.WebUrl + Constants.RemoteImageFolder + "magliette/" + ww_img));
+				my_maglia.Source = ImageSource.FromUri(new Uri(Constants.WebUrlProtocol + Constants.WebUrl + Constants.RemoteImageFolder + "magliette/" + maglia_img));
 
 
 				stadi_cnt.Children.Clear();

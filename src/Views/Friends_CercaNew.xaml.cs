@@ -23,9 +23,9 @@ namespace MitaTo.Views
             no_found_mess.IsVisible = false;
 
             //close modal button
-            var close_pope_tap = new TapGestureRecognizer();
-            close_pope_tap.Command = new Command((val) => App.XcloseOnTap());
-            x_back_btn.GestureRecognizers.Add(close_pope_tap);
+            var close_modal_tap = new TapGestureRecognizer();
+            close_modal_tap.Command = new Command((val) => App.XcloseOnTap());
+            x_back_btn.GestureRecognizers.Add(close_modal_tap);
 
             invia_btn.IsEnabled = true;
 

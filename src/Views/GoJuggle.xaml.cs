@@ -340,7 +340,7 @@ namespace MitaTo.Views
 
         public async Task SendSessionBattleData()
         {
-            UpBattle_in_DM reqLogin = new UpBattle_in_DM
+            UpBattle_in_DM reqBattle = new UpBattle_in_DM
             {
                 ID = App.LocalUserID,
                 user_activation_key = App.LocalUserToken,
@@ -349,7 +349,7 @@ namespace MitaTo.Views
             };
 
             ChiamateREST chiamateREST = new ChiamateREST();
-            Battles_out_DM juggle_battle_res = await chiamateREST.SendBattleJuggle(reqLogin);
+            Battles_out_DM juggle_battle_res = await chiamateREST.SendBattleJuggle(reqBattle);
 
             // The local battle cache and list change only on a 200; otherwise both keep their
             // previous contents.
@@ -374,14 +374,14 @@ namespace MitaTo.Views
         public async Task SendSessionData()
         {
 
-            Update_Juggle_In reqLogin = new Update_Juggle_In
+            Update_Juggle_In reqJuggle = new Update_Juggle_In
             {
                 ID = App.LocalUserID,
                 up_session_juggle = CountSessionJuggle
             };
 
             ChiamateREST chiamateREST = new ChiamateREST();
-            var juggle_res = await chiamateREST.UpdateJuggle(reqLogin);
+            var juggle_res = await chiamateREST.UpdateJuggle(reqJuggle);
 
             // Profile totals come from the server reply, not from the local count, so the server
             // stays the source of record.

@@ -107,7 +107,7 @@ namespace MitaTo.Views
 
         public async Task<bool> RefreshData()
         {
-            string strJSON_vuoto = "";
+            string strJSON_battles = "";
 
             var _user_req = new req_user_DM()
             {
@@ -115,8 +115,8 @@ namespace MitaTo.Views
                 user_activation_key = App.LocalUserToken
             };
 
-            var _resultBattle = new ChiamateREST();
-            var _res_bat = await _resultBattle.GetAllMyBattle(_user_req);
+            var _restBattle = new ChiamateREST();
+            var _res_bat = await _restBattle.GetAllMyBattle(_user_req);
 
             // On any non-200 code the current list and file are left untouched; the method still
             // returns true.
@@ -124,12 +124,12 @@ namespace MitaTo.Views
             {
                 // The whole response is saved, not just its records, so the local copy has the
                 // same shape as the server reply.
-                strJSON_vuoto = Newtonsoft.Json.JsonConvert.SerializeObject(_res_bat);
+                strJSON_battles = Newtonsoft.Json.JsonConvert.SerializeObject(_res_bat);
 
-                if (strJSON_vuoto != "")
+                if (strJSON_battles != "")
                 {
                     // The file is written before the in-memory list is replaced.
-                    await App._root.fileService.SaveTextAsync(App._root.LocalBattlesData, strJSON_vuoto);
+                    await App._root.fileService.SaveTextAsync(App._root.LocalBattlesData, strJSON_battles);
 
                     // Clear then re-add keeps the same collection instance that other pages hold.
                     App._root.AllBattles.Clear();

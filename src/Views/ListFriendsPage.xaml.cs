@@ -94,9 +94,9 @@ namespace MitaTo.Views
         {
             string resultAll = "";
 
-            req_user_DM oOut = new req_user_DM { ID = App.LocalUserID };
+            req_user_DM oReq = new req_user_DM { ID = App.LocalUserID };
             ChiamateREST oRest = new ChiamateREST();
-            listfriends_out_DM friendOut = await oRest.GetFriends(oOut);
+            listfriends_out_DM friendOut = await oRest.GetFriends(oReq);
             if (friendOut.resCode == 200)
             {
                 resultAll = JsonConvert.SerializeObject(friendOut);

@@ -208,8 +208,8 @@ namespace MitaTo.Views
 
         private async void AddFriends_Click(object sender, EventArgs e)
         {
-            var mamp = new NewBattleAddFriendModal(this);
-            await Navigation.PushModalAsync(mamp);
+            var addFriendModal = new NewBattleAddFriendModal(this);
+            await Navigation.PushModalAsync(addFriendModal);
         }
 
         private async void OnSendButtonClicked(object sender, EventArgs e)
@@ -235,15 +235,15 @@ namespace MitaTo.Views
                 {
                     // The as-cast gives null when the caller is not a JugglesRoyalBattle, so the
                     // calling page has to match the BoolRoyal flag passed in.
-                    var ass = ChiChiama as JugglesRoyalBattle;
-                    await ass.RefreshData();
+                    var listaRoyal = ChiChiama as JugglesRoyalBattle;
+                    await listaRoyal.RefreshData();
                 }
                 else
                 {
                     // The same rule applies here: a non-royal battle must be opened from a
                     // JugglesSingleBattle.
-                    var ass = ChiChiama as JugglesSingleBattle;
-                    await ass.RefreshData();
+                    var listaSingle = ChiChiama as JugglesSingleBattle;
+                    await listaSingle.RefreshData();
                 }
 
                 await Navigation.PopAsync();
@@ -253,15 +253,15 @@ namespace MitaTo.Views
 
         public async void AddAmicoToBattle(friends_DM FriendSel)
         {
-            var newsUtente = new Battle_users_DM();
-            newsUtente.id_user = FriendSel.ID;
-            newsUtente.num_juggle = 0;
-            newsUtente.is_pending = true;
-            newsUtente.user_nicename = FriendSel.user_nicename;
+            var nuovoUtente = new Battle_users_DM();
+            nuovoUtente.id_user = FriendSel.ID;
+            nuovoUtente.num_juggle = 0;
+            nuovoUtente.is_pending = true;
+            nuovoUtente.user_nicename = FriendSel.user_nicename;
 
             // Each call builds a new object, so an existing entry is matched by the friend's id_user;
             // the same friend is added only once.
-            if (!UpAmici.Exists(u => u.id_user == newsUtente.id_user)) UpAmici.Add(newsUtente);
+            if (!UpAmici.Exists(u => u.id_user == nuovoUtente.id_user)) UpAmici.Add(nuovoUtente);
 
             // A single match takes exactly one opponent, so the Add button is hidden once one is
             // picked; a group match keeps it available.

@@ -41,7 +41,7 @@ namespace MitaTo.Views
             // close button.
             x_back_btn.GestureRecognizers.Clear();
 
-            TapGestureRecognizer PhotoTap_rec = new TapGestureRecognizer
+            TapGestureRecognizer CloseTap_rec = new TapGestureRecognizer
             {
                 Command =
                     new Command((val) => {
@@ -50,7 +50,7 @@ namespace MitaTo.Views
                     })
             };
 
-            x_back_btn.GestureRecognizers.Add(PhotoTap_rec);
+            x_back_btn.GestureRecognizers.Add(CloseTap_rec);
 
             //carico lista
             list_view.ItemsSource = App._root.AllFriends.Where(o =>

@@ -63,9 +63,9 @@ namespace MitaTo.Views
             // The backend is called only when no validation message was collected.
             if (string.IsNullOrEmpty(inputErr))
             {
-                var x = new ChiamateREST();
+                var cRest = new ChiamateREST();
 
-                var optD = new reg_in_DM
+                var regModel = new reg_in_DM
                 {
                     user_email = usernameEntry.Text,
                     user_pass = passwordEntry.Text,
@@ -73,16 +73,16 @@ namespace MitaTo.Views
                     user_surname = surnameEntry.Text
                 };
 
-                var resX = await x.SignupAsync(optD);
+                var regResponse = await cRest.SignupAsync(regModel);
 
-                if (resX.resCode == 200)
+                if (regResponse.resCode == 200)
                 {
                     // The ID and token are copied from the response before it is persisted.
-                    App.local_userObj = resX;
+                    App.local_userObj = regResponse;
                     App.LocalUserID = App.local_userObj.ID;
                     App.LocalUserToken = App.local_userObj.user_activation_key;
 
-                    string userStr = Newtonsoft.Json.JsonConvert.SerializeObject(resX);
+                    string userStr = Newtonsoft.Json.JsonConvert.SerializeObject(regResponse);
                     if (userStr != "")
                         await App._root.fileService.SaveTextAsync(App.LocalUserData, userStr);
 
@@ -95,7 +95,7 @@ namespace MitaTo.Views
                     App._root.ChiudiTutteModal();
                 }
                 else
-                    messageLabel.Text = resX.resMess;
+                    messageLabel.Text = regResponse.resMess;
             }
             else
             {

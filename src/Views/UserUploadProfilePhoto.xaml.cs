@@ -245,15 +245,15 @@ namespace MitaTo.Views
         public async Task Send_segnalazione(Update_User_In updateDati)
         {
             ChiamateREST ch = new ChiamateREST();
-            Update_User_out_DM resGiocatori = await ch.UpdateProfile(updateDati);
+            Update_User_out_DM resProfilo = await ch.UpdateProfile(updateDati);
             // On success the server's values replace the local ones, including image_path, so the
             // next load uses the path the server stored.
-            if (resGiocatori.resCode == (int)HttpStatusCode.OK)
+            if (resProfilo.resCode == (int)HttpStatusCode.OK)
             {
                 // salvo localmente il path dell'immagine perchè dopo deve caricare quella
-                App.local_userObj.image_path = resGiocatori.image_path;
-                App.local_userObj.p_team = resGiocatori.p_team;
-                App.local_userObj.team = resGiocatori.team;
+                App.local_userObj.image_path = resProfilo.image_path;
+                App.local_userObj.p_team = resProfilo.p_team;
+                App.local_userObj.team = resProfilo.team;
 
                 // aggiorno il local user loggato
                 await App._root.SaveUserInJsonLocale();
@@ -266,7 +266,7 @@ namespace MitaTo.Views
             {
                 // On failure the server message is shown and the page stays open with Save enabled
                 // so the user can retry.
-                messageLabel.Text = resGiocatori.resMess;
+                messageLabel.Text = resProfilo.resMess;
                 enableInviaButton();
             }
         }
