@@ -4,13 +4,13 @@ namespace MitaTo.Views {
     using Xamarin.Forms.Xaml;
     
     
-    [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class MainPage : global::Xamarin.Forms.TabbedPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MainPage : Xamarin.Forms.TabbedPage {
         
         public MainPage() {
-            this.InitializeComponent();
-            this.On<global::Xamarin.Forms.PlatformConfiguration.Android>().SetIsSwipePagingEnabled(false).SetToolbarPlacement(ToolbarPlacement.Bottom).SetBarItemColor(Color.White).SetBarSelectedItemColor(Color.White);
-            if ((Xamarin.Forms.Device.RuntimePlatform == "Android")) {
+            InitializeComponent();
+            On<Xamarin.Forms.PlatformConfiguration.Android>().SetIsSwipePagingEnabled(false).SetToolbarPlacement(ToolbarPlacement.Bottom).SetBarItemColor(Color.White).SetBarSelectedItemColor(Color.White);
+            if (Device.RuntimePlatform == Device.Android) {
                 this.BarTextColor = Color.White;
                 this.BarBackgroundColor = Color.FromHex("#316C8C");
             }
